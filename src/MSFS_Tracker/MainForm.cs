@@ -1,0 +1,51 @@
+using System.Windows.Forms;
+
+namespace MSFS_Tracker
+{
+    /// <summary>
+    /// The main window: owns the SimConnect session and receives its notifications in WndProc.
+    /// </summary>
+    public class MainForm : Form
+    {
+        /// <summary>The user message id that SimConnectManager.Connect gives SimConnect.</summary>
+        private const int WM_USER_SIMCONNECT = 0x402;
+
+        internal readonly SimConnectManager simConnectManager = new SimConnectManager();
+        internal readonly Button connectButton = new Button { Text = "Connect", Dock = DockStyle.Bottom };
+        internal readonly Button disconnectButton = new Button { Text = "Disconnect", Dock = DockStyle.Bottom };
+        internal readonly Label statusLabel = new Label { Dock = DockStyle.Top };
+        internal readonly Label dataLabel = new Label { Dock = DockStyle.Fill };
+
+        public MainForm()
+        {
+            Text = "MSFS Tracker";
+            Width = 800;
+            connectButton.Click += (sender, e) => { simConnectManager.Connect(Handle); ShowStatus(); };
+            disconnectButton.Click += (sender, e) => { simConnectManager.Disconnect(); ShowStatus(); };
+            simConnectManager.OnAircraftDataReceived += aircraftData => dataLabel.Text = AircraftDataHelper.AircraftDataToString(aircraftData);
+            Controls.AddRange(new Control[] { dataLabel, statusLabel, connectButton, disconnectButton });
+            ShowStatus();
+        }
+
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == WM_USER_SIMCONNECT)
+            {
+                simConnectManager.ReceiveMessage();
+                ShowStatus();
+            }
+            base.WndProc(ref m);
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            simConnectManager.Dispose();
+            base.OnFormClosed(e);
+        }
+
+        private void ShowStatus()
+        {
+            statusLabel.Text = simConnectManager.IsConnected() ? "Connected" : "Disconnected";
+        }
+    }
+}
