@@ -54,7 +54,7 @@ namespace Microsoft.FlightSimulator.SimConnect
         readonly Queue<SIMCONNECT_RECV> replies = new Queue<SIMCONNECT_RECV>();
         readonly Dictionary<Enum, List<Tuple<string, SIMCONNECT_DATATYPE>>> definitions = new Dictionary<Enum, List<Tuple<string, SIMCONNECT_DATATYPE>>>();
         readonly Dictionary<Enum, Type> structs = new Dictionary<Enum, Type>();
-        bool disposed;
+        static readonly MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
 
         public SimConnect(string name, IntPtr hWnd, uint userEventWin32, WaitHandle hEventHandle, uint configIndex)
         {
@@ -133,7 +133,7 @@ namespace Microsoft.FlightSimulator.SimConnect
         /// <summary>Raises the events of the queued replies in order.</summary>
         public void ReceiveMessage()
         {
-            while (!disposed && replies.Count > 0)
+            while (replies.Count > 0)
             {
                 SIMCONNECT_RECV reply = replies.Dequeue();
                 if (reply is SIMCONNECT_RECV_OPEN)
@@ -149,7 +149,6 @@ namespace Microsoft.FlightSimulator.SimConnect
 
         public void Dispose()
         {
-            disposed = true;
             replies.Clear();
         }
 
@@ -163,7 +162,6 @@ namespace Microsoft.FlightSimulator.SimConnect
             Control window = Control.FromHandle(hWnd);
             if (window == null)
                 return;
-            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
             var message = Message.Create(hWnd, (int)userEventWin32, IntPtr.Zero, IntPtr.Zero);
             window.BeginInvoke((Action)(() => wndProc.Invoke(window, new object[] { message })));
         }
