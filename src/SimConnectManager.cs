@@ -23,6 +23,12 @@ public class SimConnectManager : IDisposable
         REQUEST_1
     };
 
+    /// <summary>
+    /// The user message id SimConnect posts to the window; the owner's message handler must compare
+    /// against it before calling ReceiveMessage.
+    /// </summary>
+    public const int WM_USER_SIMCONNECT = 0x402;
+
     private SimConnect simConnect;
     private MSFS_Tracker.UDPClientManager udpClientManager;
     private bool isTimerEventHandlerAttached = false;
@@ -42,9 +48,7 @@ public class SimConnectManager : IDisposable
         {
             try
             {
-                // 0x402 is the user message id SimConnect posts to the window; the owner's message
-                // handler must compare against the same value before calling ReceiveMessage.
-                simConnect = new SimConnect("MSFS Listener", handle, 0x402, null, 0);
+                simConnect = new SimConnect("MSFS Listener", handle, WM_USER_SIMCONNECT, null, 0);
 
                 initDataRequest();
 

@@ -7,9 +7,6 @@ namespace MSFS_Tracker
     /// </summary>
     public class MainForm : Form
     {
-        /// <summary>The user message id that SimConnectManager.Connect gives SimConnect.</summary>
-        private const int WM_USER_SIMCONNECT = 0x402;
-
         internal readonly SimConnectManager simConnectManager = new SimConnectManager();
         internal readonly Button connectButton = new Button { Text = "Connect", Dock = DockStyle.Bottom };
         internal readonly Button disconnectButton = new Button { Text = "Disconnect", Dock = DockStyle.Bottom };
@@ -29,7 +26,7 @@ namespace MSFS_Tracker
 
         protected override void WndProc(ref Message m)
         {
-            if (m.Msg == WM_USER_SIMCONNECT)
+            if (m.Msg == SimConnectManager.WM_USER_SIMCONNECT)
             {
                 simConnectManager.ReceiveMessage();
                 ShowStatus();
